@@ -14,6 +14,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
 using Microsoft.VisualC;
+using SFXUUX;
 
 internal partial class Module1
 {

@@ -73,6 +73,31 @@ namespace ManagedCode {
 			return 1;
 		}
 
+		public unsafe HWND__* GetHwnd(HWND__* parent, int x, int y, int width, int height)
+		{
+			m_wpfPH = new WPFPageHost(parent);
+			HwndSourceParameters parameters = new HwndSourceParameters("XPSUI", width, height);
+			parameters.PositionX = x;
+			parameters.PositionY = y;
+			parameters.ParentWindow = (IntPtr)parent;
+			parameters.WindowStyle = WS_CHILD | WS_VISIBLE;
+			m_hHwndSource = new HwndSource(parameters);
+			m_type = typeof(XPSUI.MainProp);
+			m_ojXPSMainProp = Activator.CreateInstance(m_type, m_wpfPH);
+			m_cXPSMainProp = (XPSUI.MainProp)m_ojXPSMainProp;
+			m_hHwndSource.RootVisual = m_cXPSMainProp;
+			return (HWND__*)m_hHwndSource.Handle;
+		}
+
+		public int PSNApplyProc()
+		{
+			m_cXPSMainProp.Apply();
+			return 1;
+		}
+
+		private const int		WS_CHILD	= 0x40000000;
+		private const int		WS_VISIBLE	= 0x10000000;
+
 		public int PSNKillActiveProc()
 		{
 			return m_cXPSMainProp.CheckUIValue() ? 1 : 0;
