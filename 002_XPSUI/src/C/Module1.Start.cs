@@ -89,12 +89,12 @@ internal partial class Module1
 	{
 		if (NeedsInitialization())
 		{
-			if (rk() && __native_startup_state == __enative_startup_state.__uninitialized)
+			ef = rk();
+			if (ef && __native_startup_state == __enative_startup_state.__uninitialized)
 			{
 				__native_startup_state = __enative_startup_state.__initialized;
 				eo = true;
 			}
-			ef = rk();
 			ec = rj();
 			ee = true;
 		}
