@@ -56,6 +56,10 @@ public unsafe class NativeTests
 			Module1.FileMappingRelease();
 			Module1.UnmapViewOfFile(view);
 			Module1.CloseHandle(mapping);
+			// With the UI's view released too, the name makes a new mapping.
+			mapping = Module1.CreateFileMappingW((void*)-1, null, 4u, 0u, 1062u, name);
+			Assert.Equal(0u, Module1.GetLastError());
+			Module1.CloseHandle(mapping);
 		}
 		fixed (char* name = "XPSUI_Test_NoMapping")
 		{

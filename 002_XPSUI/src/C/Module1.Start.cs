@@ -34,8 +34,6 @@ internal partial class Module1
 
 	internal unsafe static _FMAPPING* g_lpMapping;
 
-	internal static int g_bCreate;
-
 	unsafe static Module1()
 	{
 		InitializeInitialized();

@@ -863,9 +863,10 @@ internal partial class Module1
 
 	internal unsafe static void FileMappingRelease()
 	{
-		if (g_lpMapping != null && g_bCreate != 0)
+		if (g_lpMapping != null)
 		{
 			UnmapViewOfFile(g_lpMapping);
+			g_lpMapping = null;
 		}
 		if (g_filemapping != null)
 		{
