@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
-// The C runtime's own types, under the names that Module1 gives them.
-namespace b
+// The C runtime's own types.
+namespace Crt
 {
 	internal class Progress
 	{
@@ -15,7 +15,7 @@ namespace b
 
 	// One GC handle each.
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct i { }
+	internal struct ObjectRoot { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct LanguageSupport { }
@@ -23,19 +23,19 @@ namespace b
 	internal class ThisModule { }
 }
 
-namespace a
+namespace FixedBuffers
 {
 	// wchar_t[260]
 	[StructLayout(LayoutKind.Sequential, Size = 520)]
-	public struct q { }
+	public struct WidePath { }
 
 	// char[9]
 	[StructLayout(LayoutKind.Sequential, Size = 9)]
-	public struct af { }
+	public struct ShortString { }
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct e { }
+internal struct StringRoot { }
 
 internal enum __enative_startup_state
 {

@@ -14,15 +14,15 @@ internal partial class Module1
 
 	internal static __enative_startup_state __native_startup_state;
 
-	internal static bool ec;	// the per-process part is done
+	internal static bool PerProcessDone;
 
-	internal static bool ef;	// the native part is done
+	internal static bool NativeDone;
 
-	internal static bool ee;	// uninitialization is needed
+	internal static bool UninitializationNeeded;
 
-	internal static bool eo;	// this module started the native runtime
+	internal static bool StartedNativeRuntime;	// this module started the native runtime
 
-	internal static int eg;		// count of started domains
+	internal static int DomainCount;		// count of started domains
 
 	internal static int g_bUIClose;
 
@@ -43,7 +43,7 @@ internal partial class Module1
 		InitializeInitializedNative();
 		InitializeInitializedPerProcess();
 		InitializeInitializedPerAppDomain();
-		b.LanguageSupport languageSupport;
+		Crt.LanguageSupport languageSupport;
 		CreateLanguageSupport(&languageSupport);
 		try
 		{
@@ -56,66 +56,61 @@ internal partial class Module1
 	}
 
 	// The module has a per-process part: state kept per process ([FixedAddressValueType]), as its start's progress is.
-	internal static bool rj()
+	internal static bool HasPerProcess()
 	{
 		return typeof(Module1).GetField("InitializedPerProcess", BindingFlags.Static | BindingFlags.NonPublic).IsDefined(typeof(FixedAddressValueTypeAttribute), false);
 	}
 
 	// The module has a native part: the functions of the native image that it calls.
-	internal static bool rk()
+	internal static bool HasNative()
 	{
 		return Array.Exists(typeof(Module1).GetMethods(BindingFlags.Static | BindingFlags.Public), m => (m.Attributes & MethodAttributes.PinvokeImpl) != 0);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void sb(b.LanguageSupport* t)
+	internal unsafe static void InitializeModule(Crt.LanguageSupport* t)
 	{
 		IsDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
-		InitializedVtables = b.Progress.State.Completed;	// no native vtables to fix up
+		InitializedVtables = Crt.Progress.State.Completed;	// no native vtables to fix up
 		InvokeFirstIfAllowed();
 		InvokeSecondIfAllowed();
 		Initialized = 1;
 		InitializeUninitializer(t);
 	}
 
-	internal static bool sp()
-	{
-		return IsSafeForManagedCode();
-	}
-
-	internal static void sq()
+	internal static void InitializeNativeAndPerProcess()
 	{
 		if (NeedsInitialization())
 		{
-			ef = rk();
-			if (ef && __native_startup_state == __enative_startup_state.__uninitialized)
+			NativeDone = HasNative();
+			if (NativeDone && __native_startup_state == __enative_startup_state.__uninitialized)
 			{
 				__native_startup_state = __enative_startup_state.__initialized;
-				eo = true;
+				StartedNativeRuntime = true;
 			}
-			ec = rj();
-			ee = true;
+			PerProcessDone = HasPerProcess();
+			UninitializationNeeded = true;
 		}
-		InitializedNative = b.Progress.State.Completed;
-		InitializedPerProcess = b.Progress.State.Completed;
+		InitializedNative = Crt.Progress.State.Completed;
+		InitializedPerProcess = Crt.Progress.State.Completed;
 	}
 
-	internal static void sr()
+	internal static void InitializePerAppDomain()
 	{
-		InitializedPerAppDomain = b.Progress.State.Completed;
+		InitializedPerAppDomain = Crt.Progress.State.Completed;
 	}
 
-	internal unsafe static void se()
+	internal unsafe static void UninitializeDefaultDomain()
 	{
 		if (NeedsUninitialization())
 		{
 			UninitializeDefaultDomainCallback(null);
-			ee = false;
+			UninitializationNeeded = false;
 		}
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void tc(b.i* t, object value)
+	internal unsafe static void AllocateRoot(Crt.ObjectRoot* t, object value)
 	{
 		*(long*)t = ((IntPtr)GCHandle.Alloc(value)).ToInt64();
 	}
@@ -146,19 +141,19 @@ internal partial class Module1
 	}
 
 	// The module's file name, without folder or extension.
-	internal static void tr(ref string name)
+	internal static void GetModuleName(ref string name)
 	{
 		name = Path.GetFileNameWithoutExtension(typeof(Module1).Assembly.Location);
 	}
 
 	// The module's folder, ending in a separator.
-	internal static void tq(ref string path)
+	internal static void GetModuleFolder(ref string path)
 	{
 		path = Path.GetDirectoryName(typeof(Module1).Assembly.Location) + Path.DirectorySeparatorChar;
 	}
 
 	// The UI thread: the page over g_hWnd's area, and its message loop until the page closes.
-	internal unsafe static void ti()
+	internal unsafe static void UIThreadMain()
 	{
 		tagRECT rect;
 		tagMSG msg;

@@ -19,16 +19,16 @@ using SFXUUX;
 internal partial class Module1
 {
 	[FixedAddressValueType]
-	internal static b.Progress.State InitializedVtables;
+	internal static Crt.Progress.State InitializedVtables;
 
 	[FixedAddressValueType]
 	internal static bool IsDefaultDomain;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State InitializedPerAppDomain;
+	internal static Crt.Progress.State InitializedPerAppDomain;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State InitializedNative;
+	internal static Crt.Progress.State InitializedNative;
 
 	[FixedAddressValueType]
 	internal static int Initialized;
@@ -37,7 +37,7 @@ internal partial class Module1
 	internal static int Uninitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State InitializedPerProcess;
+	internal static Crt.Progress.State InitializedPerProcess;
 
 	[FixedAddressValueType]
 	internal static ulong __exit_list_size_app_domain;
@@ -49,7 +49,7 @@ internal partial class Module1
 	internal unsafe static delegate*<void>* __onexitend_app_domain;
 
 	[FixedAddressValueType]
-	internal static b.i ModuleRoot;
+	internal static Crt.ObjectRoot ModuleRoot;
 
 	[DllImport("...", CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
@@ -74,12 +74,12 @@ internal partial class Module1
 	[DllImport("...", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void tv(string p0, Exception p1);
+	public static extern void ThrowModuleLoadException(string p0, Exception p1);
 
 	[DllImport("...", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void tv(string p0);
+	public static extern void ThrowModuleLoadException(string p0);
 
 	[DllImport("...", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
@@ -89,12 +89,12 @@ internal partial class Module1
 	[DllImport("...", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void tx(Exception p0, Exception p1);
+	public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
 
 	[DllImport("...", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void ty(EventHandler p0);
+	public static extern void RegisterModuleUninitializer(EventHandler p0);
 
 	[DllImport("...", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
@@ -417,13 +417,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		return (rj() && !ec) || (rk() && !ef && __native_startup_state == __enative_startup_state.__uninitialized) ? true : false;
+		return (HasPerProcess() && !PerProcessDone) || (HasNative() && !NativeDone && __native_startup_state == __enative_startup_state.__uninitialized) ? true : false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsUninitialization()
 	{
-		return ee;
+		return UninitializationNeeded;
 	}
 
 	internal static void InitializeInitialized()
@@ -443,30 +443,30 @@ internal partial class Module1
 
 	internal static void InitializeInitializedVtables()
 	{
-		InitializedVtables = b.Progress.State.NotStarted;
+		InitializedVtables = Crt.Progress.State.NotStarted;
 	}
 
 	internal static void InitializeInitializedNative()
 	{
-		InitializedNative = b.Progress.State.NotStarted;
+		InitializedNative = Crt.Progress.State.NotStarted;
 	}
 
 	internal static void InitializeInitializedPerProcess()
 	{
-		InitializedPerProcess = b.Progress.State.NotStarted;
+		InitializedPerProcess = Crt.Progress.State.NotStarted;
 	}
 
 	internal static void InitializeInitializedPerAppDomain()
 	{
-		InitializedPerAppDomain = b.Progress.State.NotStarted;
+		InitializedPerAppDomain = Crt.Progress.State.NotStarted;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void InitializeUninitializer(b.LanguageSupport* t)
+	internal unsafe static void InitializeUninitializer(Crt.LanguageSupport* t)
 	{
 		GCHandle @object = (GCHandle)(nint)(*(long*)t);
 		@object.Target = "The C++ module failed to load during registration for the unload events.\n";
-		ty(DomainUnload);
+		RegisterModuleUninitializer(DomainUnload);
 	}
 
 	internal static void UninitializeAppDomain()
@@ -477,14 +477,14 @@ internal partial class Module1
 	internal unsafe static int UninitializeDefaultDomainCallback(void* cookie)
 	{
 		_exit_callback();
-		ec = false;
-		if (eo)
+		PerProcessDone = false;
+		if (StartedNativeRuntime)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			eo = false;
+			StartedNativeRuntime = false;
 		}
-		ef = false;
+		NativeDone = false;
 		return 0;
 	}
 
@@ -494,53 +494,53 @@ internal partial class Module1
 	{
 		if (Initialized != 0 && Interlocked.Exchange(ref Uninitialized, 1) == 0)
 		{
-			bool flag = Interlocked.Decrement(ref eg) == 0;
+			bool flag = Interlocked.Decrement(ref DomainCount) == 0;
 			_app_exit_callback();
 			if (flag)
 			{
-				se();
+				UninitializeDefaultDomain();
 			}
 		}
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal unsafe static void Cleanup(b.LanguageSupport* t, Exception innerException)
+	internal unsafe static void Cleanup(Crt.LanguageSupport* t, Exception innerException)
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref eg) == 0;
+			bool flag = Interlocked.Decrement(ref DomainCount) == 0;
 			UninitializeAppDomain();
 			if (flag)
 			{
-				se();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception ex)
 		{
-			tx(innerException, ex);
+			ThrowNestedModuleLoadException(innerException, ex);
 		}
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal unsafe static void Initialize(b.LanguageSupport* t)
+	internal unsafe static void Initialize(Crt.LanguageSupport* t)
 	{
 		bool flag = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetStringRoot((e*)t, "The C++ module failed to load.\n");
+			SetStringRoot((StringRoot*)t, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref eg);
+				Interlocked.Increment(ref DomainCount);
 				flag = true;
 			}
-			sb(t);
+			InitializeModule(t);
 		}
 		catch (Exception ex)
 		{
@@ -548,17 +548,17 @@ internal partial class Module1
 			{
 				Cleanup(t, ex);
 			}
-			tv(GetStringRoot((e*)t), ex);
+			ThrowModuleLoadException(GetStringRoot((StringRoot*)t), ex);
 		}
 	}
 
-	internal unsafe static b.LanguageSupport* CreateLanguageSupport(b.LanguageSupport* t)
+	internal unsafe static Crt.LanguageSupport* CreateLanguageSupport(Crt.LanguageSupport* t)
 	{
 		*(long*)t = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return t;
 	}
 
-	internal unsafe static void DestroyLanguageSupport(b.LanguageSupport* t)
+	internal unsafe static void DestroyLanguageSupport(Crt.LanguageSupport* t)
 	{
 		GCHandle @object = (GCHandle)(nint)(*(long*)t);
 		@object.Free();
@@ -566,14 +566,14 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static e* CreateStringRoot(e* t)
+	internal unsafe static StringRoot* CreateStringRoot(StringRoot* t)
 	{
 		*(long*)t = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return t;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void DestroyStringRoot(e* t)
+	internal unsafe static void DestroyStringRoot(StringRoot* t)
 	{
 		GCHandle @object = (GCHandle)(nint)(*(long*)t);
 		@object.Free();
@@ -581,14 +581,14 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static e* SetStringRoot(e* t, string value)
+	internal unsafe static StringRoot* SetStringRoot(StringRoot* t, string value)
 	{
 		GCHandle @object = (GCHandle)(nint)(*(long*)t);
 		@object.Target = value;
 		return t;
 	}
 
-	internal unsafe static string GetStringRoot(e* t)
+	internal unsafe static string GetStringRoot(StringRoot* t)
 	{
 		GCHandle @object = (GCHandle)(nint)(*(long*)t);
 		return (string)@object.Target;
@@ -599,9 +599,9 @@ internal partial class Module1
 	internal static bool InvokeFirstIfAllowed()
 	{
 		bool result = false;
-		if (sp())
+		if (IsSafeForManagedCode())
 		{
-			sq();
+			InitializeNativeAndPerProcess();
 			result = true;
 		}
 		return result;
@@ -612,23 +612,23 @@ internal partial class Module1
 	internal static bool InvokeSecondIfAllowed()
 	{
 		bool result = false;
-		if (sp())
+		if (IsSafeForManagedCode())
 		{
-			sr();
+			InitializePerAppDomain();
 			result = true;
 		}
 		return result;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void InitializeRoot(b.i* t, object value)
+	internal unsafe static void InitializeRoot(Crt.ObjectRoot* t, object value)
 	{
 		*(long*)t = 0L;
-		tc(t, value);
+		AllocateRoot(t, value);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static ValueType GetRoot(b.i* t)
+	internal unsafe static ValueType GetRoot(Crt.ObjectRoot* t)
 	{
 		ulong num = (ulong)(*(long*)t);
 		if (num != 0)
@@ -641,23 +641,23 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(Crt.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static delegate*<void*> ResolveMethod(delegate*<void*> methodToken)
 	{
-		ModuleHandle moduleHandle = typeof(b.ThisModule).Module.ModuleHandle;
+		ModuleHandle moduleHandle = typeof(Crt.ThisModule).Module.ModuleHandle;
 		RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int)(long)methodToken);
 		return (delegate*<void*>)methodHandle.GetFunctionPointer().ToPointer();
 	}
 
-	internal unsafe static int AppendPath(a.q* _Dest, char* _Source)
+	internal unsafe static int AppendPath(FixedBuffers.WidePath* _Dest, char* _Source)
 	{
 		return wcscat_s((char*)_Dest, 260uL, _Source);
 	}
 
-	internal unsafe static int CopyShortString(a.af* _Dest, sbyte* _Source)
+	internal unsafe static int CopyShortString(FixedBuffers.ShortString* _Dest, sbyte* _Source)
 	{
 		return strcpy_s((sbyte*)_Dest, 9uL, _Source);
 	}
@@ -735,7 +735,7 @@ internal partial class Module1
 
 	internal static void StartUIThread()
 	{
-		Thread thread = new Thread(ti);
+		Thread thread = new Thread(UIThreadMain);
 		thread.IsBackground = true;
 		thread.SetApartmentState(ApartmentState.STA);
 		thread.Start();

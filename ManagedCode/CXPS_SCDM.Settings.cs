@@ -25,7 +25,7 @@ namespace ManagedCode {
 			dst[length] = '\0';
 		}
 
-		private static unsafe void CopyShortText(string text, a.af* dst)
+		private static unsafe void CopyShortText(string text, FixedBuffers.ShortString* dst)
 		{
 			fixed (byte* src = Encoding.Default.GetBytes(text + "\0")) {
 				Module1.CopyShortString(dst, (sbyte*)src);

@@ -69,8 +69,8 @@ namespace ManagedCode {
 		{
 			string strModuleFileName = null;
 			string strDatFilePath = null;
-			Module1.tr(ref strModuleFileName);
-			Module1.tq(ref strDatFilePath);
+			Module1.GetModuleName(ref strModuleFileName);
+			Module1.GetModuleFolder(ref strDatFilePath);
 			m_strDatFilePath = strDatFilePath + strModuleFileName;
 			m_strDatFilePath += "UX.DAT";
 		}

@@ -82,14 +82,14 @@ namespace SFXUUX
 		public short nImageType;
 		public short nRetention;
 		public int bPIN;
-		public a.af szPIN;
+		public FixedBuffers.ShortString szPIN;
 		public short nDocumentFiling;
 		public int bLoginName;
 		public fixed char szLoginName[256];
 		public int bLoginPassword;
 		public fixed char szLoginPassword[33];
 		public int bAccountNum;
-		public a.af szAccountNum;
+		public FixedBuffers.ShortString szAccountNum;
 		public short nWatermark;
 		public _ScXpsWatermarkData Watermark, Watermark1, Watermark2, Watermark3, Watermark4, Watermark5, Watermark6, Watermark7, Watermark8;	// the nine watermarks, in a row
 	}

@@ -276,7 +276,7 @@ int strcpy_s(char *dest, size_t size, const char *src)
 }
 
 /* The C runtime's registration of the module's unload handler: kept until the module unloads. */
-void ty(void (*handler)(void *, void *))
+void RegisterModuleUninitializer(void (*handler)(void *, void *))
 {
 	unload_handler = handler;
 }

@@ -13,7 +13,7 @@ public unsafe class SettingsTests
 		}
 	}
 
-	private static void WriteShort(a.af* dst, string text)
+	private static void WriteShort(FixedBuffers.ShortString* dst, string text)
 	{
 		byte[] bytes = Encoding.ASCII.GetBytes(text);
 		for (int i = 0; i < bytes.Length; i++)
