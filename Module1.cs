@@ -1,19 +1,10 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime;
 using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
-using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.Versioning;
 using System.Security;
 using System.Threading;
-using System.Windows;
-using System.Windows.Forms;
-using Microsoft.VisualC;
 using SFXUUX;
 
 internal partial class Module1
@@ -373,7 +364,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInDllMain()
 	{
-		return (__native_dllmain_reason != uint.MaxValue) ? true : false;
+		return __native_dllmain_reason != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -391,7 +382,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInVcclrit()
 	{
-		return (__native_vcclrit_reason != uint.MaxValue) ? true : false;
+		return __native_vcclrit_reason != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -417,7 +408,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		return (HasPerProcess() && !PerProcessDone) || (HasNative() && !NativeDone && __native_startup_state == __enative_startup_state.__uninitialized) ? true : false;
+		return (HasPerProcess() && !PerProcessDone) || (HasNative() && !NativeDone && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -464,8 +455,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void InitializeUninitializer(Crt.LanguageSupport* t)
 	{
-		GCHandle @object = (GCHandle)(nint)(*(long*)t);
-		@object.Target = "The C++ module failed to load during registration for the unload events.\n";
+		GCHandle handle = (GCHandle)(nint)(*(long*)t);
+		handle.Target = "The C++ module failed to load during registration for the unload events.\n";
 		RegisterModuleUninitializer(DomainUnload);
 	}
 
@@ -494,9 +485,9 @@ internal partial class Module1
 	{
 		if (Initialized != 0 && Interlocked.Exchange(ref Uninitialized, 1) == 0)
 		{
-			bool flag = Interlocked.Decrement(ref DomainCount) == 0;
+			bool lastDomain = Interlocked.Decrement(ref DomainCount) == 0;
 			_app_exit_callback();
-			if (flag)
+			if (lastDomain)
 			{
 				UninitializeDefaultDomain();
 			}
@@ -509,9 +500,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref DomainCount) == 0;
+			bool lastDomain = Interlocked.Decrement(ref DomainCount) == 0;
 			UninitializeAppDomain();
-			if (flag)
+			if (lastDomain)
 			{
 				UninitializeDefaultDomain();
 			}
@@ -526,7 +517,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void Initialize(Crt.LanguageSupport* t)
 	{
-		bool flag = false;
+		bool counted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -538,13 +529,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref DomainCount);
-				flag = true;
+				counted = true;
 			}
 			InitializeModule(t);
 		}
 		catch (Exception ex)
 		{
-			if (flag)
+			if (counted)
 			{
 				Cleanup(t, ex);
 			}
@@ -560,8 +551,8 @@ internal partial class Module1
 
 	internal unsafe static void DestroyLanguageSupport(Crt.LanguageSupport* t)
 	{
-		GCHandle @object = (GCHandle)(nint)(*(long*)t);
-		@object.Free();
+		GCHandle handle = (GCHandle)(nint)(*(long*)t);
+		handle.Free();
 		*(long*)t = 0L;
 	}
 
@@ -575,23 +566,23 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void DestroyStringRoot(StringRoot* t)
 	{
-		GCHandle @object = (GCHandle)(nint)(*(long*)t);
-		@object.Free();
+		GCHandle handle = (GCHandle)(nint)(*(long*)t);
+		handle.Free();
 		*(long*)t = 0L;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static StringRoot* SetStringRoot(StringRoot* t, string value)
 	{
-		GCHandle @object = (GCHandle)(nint)(*(long*)t);
-		@object.Target = value;
+		GCHandle handle = (GCHandle)(nint)(*(long*)t);
+		handle.Target = value;
 		return t;
 	}
 
 	internal unsafe static string GetStringRoot(StringRoot* t)
 	{
-		GCHandle @object = (GCHandle)(nint)(*(long*)t);
-		return (string)@object.Target;
+		GCHandle handle = (GCHandle)(nint)(*(long*)t);
+		return (string)handle.Target;
 	}
 
 	[DebuggerStepThrough]
@@ -630,10 +621,10 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static ValueType GetRoot(Crt.ObjectRoot* t)
 	{
-		ulong num = (ulong)(*(long*)t);
-		if (num != 0)
+		long handle = *(long*)t;
+		if (handle != 0)
 		{
-			return GCHandle.FromIntPtr(new IntPtr((long)num));
+			return GCHandle.FromIntPtr(new IntPtr(handle));
 		}
 		return null;
 	}
@@ -691,42 +682,34 @@ internal partial class Module1
 		case 32769u:
 			StartUIThread();
 			break;
-		case 32771u:
+		case ManagedCode.WPFPageHost.WM_PSN_APPLICATION_TABKEY:
 		{
-			HWND__* ptr;
+			HWND__* next;
 			if (GetKeyState(16) >= 0)
 			{
-				ptr = GetWindow(g_hWPFUI, 2u);
-				if (ptr == null)
+				next = GetWindow(g_hWPFUI, 2u);
+				if (next == null)
 				{
-					HWND__* hWnd2 = hWnd;
-					ptr = GetWindow(hWnd2, 2u);
+					next = GetWindow(hWnd, 2u);
 				}
 			}
 			else
 			{
-				ptr = GetWindow(g_hWPFUI, 3u);
-				ptr = GetWindow(ptr, 3u);
-				if (ptr == null)
+				next = GetWindow(g_hWPFUI, 3u);
+				next = GetWindow(next, 3u);
+				if (next == null)
 				{
-					HWND__* hWnd2 = hWnd;
-					ptr = GetWindow(hWnd2, 1u);
+					next = GetWindow(hWnd, 1u);
 				}
 			}
-			SetForegroundWindow(ptr);
+			SetForegroundWindow(next);
 			break;
 		}
 		case 32772u:
-		{
-			ManagedCode.WPFPage wPFPage = new ManagedCode.WPFPage();
-			wPFPage.PSNApplyProc();
+			new ManagedCode.WPFPage().PSNApplyProc();
 			break;
-		}
 		case 32773u:
-		{
-			ManagedCode.WPFPage wPFPage2 = new ManagedCode.WPFPage();
-			return wPFPage2.PSNKillActiveProc();
-		}
+			return new ManagedCode.WPFPage().PSNKillActiveProc();
 		default:
 			return DefWindowProcW(hWnd, msg, wp, lp);
 		}
@@ -748,33 +731,29 @@ internal partial class Module1
 
 	internal unsafe static HWND__* CreatePageWindow(HWND__* parent, int x, int y, int width, int height)
 	{
-		ManagedCode.WPFPage wPFPage = new ManagedCode.WPFPage();
-		wPFPage.Uninitialize();
-		return wPFPage.GetHwnd(parent, x, y, width, height);
+		ManagedCode.WPFPage page = new ManagedCode.WPFPage();
+		page.Uninitialize();
+		return page.GetHwnd(parent, x, y, width, height);
 	}
 
 	internal unsafe static void ApplyPage()
 	{
-		ManagedCode.WPFPage wPFPage = new ManagedCode.WPFPage();
-		wPFPage.PSNApplyProc();
+		new ManagedCode.WPFPage().PSNApplyProc();
 	}
 
 	internal unsafe static int KillActivePage()
 	{
-		ManagedCode.WPFPage wPFPage = new ManagedCode.WPFPage();
-		return wPFPage.PSNKillActiveProc();
+		return new ManagedCode.WPFPage().PSNKillActiveProc();
 	}
 
 	internal unsafe static void SetDevMode(_SCDM* pscdm, sbyte* szPrinterName)
 	{
-		ManagedCode.CXPS_SCDM cXPS_SCDM = new ManagedCode.CXPS_SCDM();
-		cXPS_SCDM.SetDevMode(pscdm, szPrinterName);
+		new ManagedCode.CXPS_SCDM().SetDevMode(pscdm, szPrinterName);
 	}
 
 	internal unsafe static void SetUISettings(ManagedCode.XPS_SCDM* dst)
 	{
-		ManagedCode.CXPS_SCDM cXPS_SCDM = new ManagedCode.CXPS_SCDM();
-		cXPS_SCDM.SetUISettings(dst);
+		new ManagedCode.CXPS_SCDM().SetUISettings(dst);
 	}
 
 	internal unsafe static void* EventCreate(char* lpszEventName)
@@ -807,25 +786,25 @@ internal partial class Module1
 
 	internal unsafe static int EventOpenWait(char* lpszEventName)
 	{
-		void* ptr = OpenEventW(2031619u, 0, lpszEventName);
-		if (ptr == null)
+		void* hEvent = OpenEventW(2031619u, 0, lpszEventName);
+		if (hEvent == null)
 		{
 			return 0;
 		}
-		WaitForSingleObject(ptr, uint.MaxValue);
-		CloseHandle(ptr);
+		WaitForSingleObject(hEvent, uint.MaxValue);
+		CloseHandle(hEvent);
 		return 1;
 	}
 
 	internal unsafe static int EventOpenSet(char* lpszEventName)
 	{
-		void* ptr = OpenEventW(2031619u, 0, lpszEventName);
-		if (ptr == null)
+		void* hEvent = OpenEventW(2031619u, 0, lpszEventName);
+		if (hEvent == null)
 		{
 			return 0;
 		}
-		SetEvent(ptr);
-		CloseHandle(ptr);
+		SetEvent(hEvent);
+		CloseHandle(hEvent);
 		return 1;
 	}
 
@@ -846,7 +825,7 @@ internal partial class Module1
 		GetLastError();
 		if (g_filemapping != null)
 		{
-			g_lpMapping = (_FMAPPING*)MapViewOfFile(g_filemapping, 983071u, 0u, 0u, 1062uL);
+			g_lpMapping = (_FMAPPING*)MapViewOfFile(g_filemapping, 983071u, 0u, 0u, (ulong)sizeof(_FMAPPING));
 			if (g_lpMapping == null)
 			{
 				if (g_filemapping != null)

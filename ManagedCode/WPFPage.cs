@@ -30,7 +30,7 @@ namespace ManagedCode {
 
 		private const uint		WM_APP						= 0x8000;
 		private const uint		WM_PSN_PROPERTYSHEETMODIFIED	= WM_APP + 0x0002;
-		private const uint		WM_PSN_APPLICATION_TABKEY		= WM_APP + 0x0003;
+		internal const uint		WM_PSN_APPLICATION_TABKEY		= WM_APP + 0x0003;
 	};
 
 	public class WPFPage
