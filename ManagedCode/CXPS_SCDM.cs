@@ -13,7 +13,7 @@ namespace ManagedCode {
 			if (mm == 2970) {	inch = 1169;}
 			else if (mm == 2100) {inch = 827;}
 			else if (mm == 984) {inch = 387;}
-			else {inch = (short)System.Math.Floor((double)((double)mm * 100 / 254 + 0.5));}
+			else {inch = (short)System.Math.Floor((double)mm * 100 / 254 + 0.5);}
 
 			return (short)inch;
 		}
