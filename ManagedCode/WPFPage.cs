@@ -59,6 +59,7 @@ namespace ManagedCode {
 			}
 			if (m_hHwndSource != null)
 			{
+				m_hHwndSource.Dispose();
 				m_hHwndSource = null;
 			}
 			if (m_type != null)
